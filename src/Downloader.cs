@@ -336,7 +336,7 @@ namespace DownloadManager
                 {
                     break;
                 }
-                Thread.Sleep(m_objProtocolPolicy.Delay);
+                Thread.Sleep(m_objProtocolPolicy.Delay * 1000);
             }
 
             return retToken;
@@ -376,7 +376,7 @@ namespace DownloadManager
                         if(infoToken.Result == Result.Error)
                             break;
                     }
-                    Thread.Sleep(policy.Delay);
+                    Thread.Sleep(policy.Delay * 1000);
                 }
             }
             finally
