@@ -105,7 +105,7 @@ namespace DownloadManager.Tests
             Token token = new Downloader(policy).DownloadFile(strSource, Path.Combine(m_strFolder, "out"));
 
             Assert.Equal(Result.Success, token.Result);
-            Assert.Contains("out", token.DestinationPath);
+            Assert.Equal("fallback", File.ReadAllText(Path.Combine(m_strFolder, "out", "a.txt")));
 
             policy.ClearPolicy();
             Assert.Empty(policy.Protocols);
@@ -189,6 +189,7 @@ namespace DownloadManager.Tests
             }
             ManualResetEvent later = new ManualResetEvent(false);
             Downloader downloader = new Downloader(NoDelay(new ProtocolPolicy(Protocol.HTTP, 1)));
+            downloader.MaxConnections = 1;
             using (HttpFileServer server = new HttpFileServer(Path.Combine(m_strFolder, "site")))
             {
                 string strUrl = "127.0.0.1:" + server.Port + "/";
