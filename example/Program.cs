@@ -14,12 +14,6 @@ namespace DownloadManagerExample
     /// </summary>
     public static class Program
     {
-        #region Private members
-
-        private static int m_iCopied;
-
-        #endregion
-
         #region Main
 
         [STAThread]
@@ -44,10 +38,6 @@ namespace DownloadManagerExample
             manager.SetTotalDownloads(dicFiles.Count);
             manager.DownloadCompleted += delegate(IStatus status)
             {
-                if (status.Status == eStatus.Success)
-                {
-                    Interlocked.Increment(ref m_iCopied);
-                }
                 Console.WriteLine("{0}: {1} ({2} of {3})", status.Status, status.Message, manager.CurrentDownloads, manager.TotalDownloads);
             };
             manager.DownloadFiles();
@@ -72,7 +62,8 @@ namespace DownloadManagerExample
                 }
             }
 
-            Console.WriteLine("{0} copied, {1} left out", m_iCopied, iLeftOut);
+            // The prompts end only when every asset is copied or left out.
+            Console.WriteLine("{0} copied, {1} left out", dicFiles.Count - iLeftOut, iLeftOut);
             return iLeftOut == 0 ? 0 : 1;
         }
 
