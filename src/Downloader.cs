@@ -379,6 +379,12 @@ namespace DownloadManager
                     Thread.Sleep(policy.Delay * 1000);
                 }
             }
+            catch (ArgumentNullException ex)
+            {
+                // An empty path ends the request here, so the worker goes on with the queue.
+                infoToken.Result = Result.Failure;
+                infoToken.Message = ex.Message;
+            }
             finally
             {
                 // The early return on cancellation also ends up here, so a cancel is always

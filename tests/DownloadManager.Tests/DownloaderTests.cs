@@ -142,8 +142,8 @@ namespace DownloadManager.Tests
         {
             string strOut = Path.Combine(m_strFolder, "out");
             List<Token> lstCompleted = new List<Token>();
-            CountdownEvent started = new CountdownEvent(3);
-            CountdownEvent completed = new CountdownEvent(3);
+            CountdownEvent started = new CountdownEvent(4);
+            CountdownEvent completed = new CountdownEvent(4);
             Downloader downloader = new Downloader(NoDelay(new ProtocolPolicy(new[] { Protocol.UNC_FILE, Protocol.HTTP }, 1)));
             downloader.DownloadStateChangedEvent += delegate { started.Signal(); };
             downloader.FileDownloadCompleted += delegate(Token token)
@@ -159,6 +159,8 @@ namespace DownloadManager.Tests
                 WriteFile("held.txt", "held");
                 Token held = downloader.DownloadFileAsync("http://127.0.0.1:" + server.Port + "/held.txt", strOut, "held");
                 Assert.True(server.WaitHeld());
+                // An empty source fails on its own, and the worker goes on with the queue.
+                downloader.DownloadFileAsync("", strOut, "empty");
                 Token first = downloader.DownloadFileAsync(WriteFile("b.txt", "b"), strOut, "b");
                 Token second = downloader.DownloadFileAsync(WriteFile("c.txt", "c"), strOut, "c");
 
@@ -172,10 +174,10 @@ namespace DownloadManager.Tests
                 Assert.True(started.Wait(TimeSpan.FromSeconds(20)));
             }
 
-            Assert.All(lstCompleted, token => Assert.Equal(Result.Success, token.Result));
+            Assert.All(lstCompleted, token => Assert.Equal("empty".Equals(token.UserToken) ? Result.Failure : Result.Success, token.Result));
             List<object> lstUserTokens = lstCompleted.ConvertAll(token => token.UserToken);
             lstUserTokens.Sort();
-            Assert.Equal(new object[] { "b", "c", "held" }, lstUserTokens);
+            Assert.Equal(new object[] { "b", "c", "empty", "held" }, lstUserTokens);
             Assert.Equal("c", File.ReadAllText(Path.Combine(strOut, "c.txt")));
         }
 
