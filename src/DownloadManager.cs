@@ -80,7 +80,10 @@ namespace DownloadManager
                 {
                     if (DownloadCancelled != null)
                     { 
-                        DownloadCancelled.BeginInvoke(null, null);
+                        foreach (DownloadCancelledDelegate delegateObj in DownloadCancelled.GetInvocationList())
+                        {
+                            delegateObj.BeginInvoke(null, null);
+                        }
                     }                    
                 }
             }            

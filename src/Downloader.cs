@@ -360,9 +360,13 @@ namespace DownloadManager
                 Utilities.Logger.WriteLine("[Downloader - File Started - " + infoToken.SourcePath + " ]");
                 if (DownloadStateChangedEvent != null)
                 {
-                    // Result is set to Started only when there is a subscriber.
+                    // Result is set to Started only when there is a subscriber. BeginInvoke takes
+                    // one target, so each subscriber is invoked on its own.
                     infoToken.Result = Result.Started;
-                    DownloadStateChangedEvent.BeginInvoke(infoToken, null, null);
+                    foreach (DownloadStateChangedDelegate delegateObj in DownloadStateChangedEvent.GetInvocationList())
+                    {
+                        delegateObj.BeginInvoke(infoToken, null, null);
+                    }
                 }
                 for (int i = 0; i < policy.RetryCount; i++)
                 {
@@ -395,7 +399,10 @@ namespace DownloadManager
                     Utilities.Logger.WriteLine("[Downloader - File Cancelled - " + infoToken.SourcePath + " ]");
                     if (DownloadStateChangedEvent != null)
                     {
-                        DownloadStateChangedEvent.BeginInvoke(infoToken, null, null);
+                        foreach (DownloadStateChangedDelegate delegateObj in DownloadStateChangedEvent.GetInvocationList())
+                        {
+                            delegateObj.BeginInvoke(infoToken, null, null);
+                        }
                     }
                 }
                 else
@@ -412,7 +419,10 @@ namespace DownloadManager
                     Utilities.Logger.WriteLine("[Downloader - File Completed - " + infoToken.SourcePath + " : " + infoToken.DestinationPath + " ]");
                     if (FileDownloadCompleted != null)
                     {
-                        FileDownloadCompleted.BeginInvoke(infoToken, null, null);
+                        foreach (DownloadFileCompletedDelegate delegateObj in FileDownloadCompleted.GetInvocationList())
+                        {
+                            delegateObj.BeginInvoke(infoToken, null, null);
+                        }
                     }
                 }
             }

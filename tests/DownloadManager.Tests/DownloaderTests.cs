@@ -142,10 +142,13 @@ namespace DownloadManager.Tests
         {
             string strOut = Path.Combine(m_strFolder, "out");
             List<Token> lstCompleted = new List<Token>();
-            CountdownEvent started = new CountdownEvent(4);
-            CountdownEvent completed = new CountdownEvent(4);
+            // Each event has two subscribers, and both are called for each of the four tokens.
+            CountdownEvent started = new CountdownEvent(8);
+            CountdownEvent completed = new CountdownEvent(8);
             Downloader downloader = new Downloader(NoDelay(new ProtocolPolicy(new[] { Protocol.UNC_FILE, Protocol.HTTP }, 1)));
             downloader.DownloadStateChangedEvent += delegate { started.Signal(); };
+            downloader.DownloadStateChangedEvent += delegate { started.Signal(); };
+            downloader.FileDownloadCompleted += delegate { completed.Signal(); };
             downloader.FileDownloadCompleted += delegate(Token token)
             {
                 lock (lstCompleted)
