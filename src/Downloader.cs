@@ -493,22 +493,25 @@ namespace DownloadManager
         }
 
         /// <summary>
-        /// The queue lock is taken before the map lock. No other method holds the map lock while
-        /// waiting for the queue lock.
+        /// The queue lock is taken first, then the count lock, which guards the worker list as in
+        /// EnqueueToken, then the map lock. No other method takes them in another order.
         /// </summary>
         public void Cancel()
         {
             m_bCancel = true;
             lock (m_queueTokens)
             {
-                lock (m_hashDownloads)
+                lock (m_threadCount)
                 {
-                    KillAllDownloadThreads();
-                    m_hashDownloads.Clear();
+                    lock (m_hashDownloads)
+                    {
+                        KillAllDownloadThreads();
+                        m_hashDownloads.Clear();
+                    }
+                    m_queueTokens.Clear();
+                    // Setting the count to zero lets the next enqueue start workers again.
+                    m_threadCount.Count = 0;
                 }
-                m_queueTokens.Clear();
-                // Setting the count to zero lets the next enqueue start workers again.
-                m_threadCount.Count = 0;
             }
             m_bCancel = false;
         }
