@@ -137,6 +137,12 @@ namespace DownloadManager
                     }
                     else
                     {
+                        // The slot is given up inside the queue lock, so an enqueue that comes
+                        // after the empty check finds it free and starts a new worker.
+                        lock (m_threadCount)
+                        {
+                            m_threadCount.Count -= 1;
+                        }
                         break;
                     }
                 }
@@ -145,8 +151,6 @@ namespace DownloadManager
                 // time.
                 DownloadFileAsyncHelper(tokenObj);
             }
-
-            Interlocked.Decrement(ref m_threadCount.Count);
         }
 
         private Token Download(Token token,Protocol protocol,bool bAsync)
