@@ -66,8 +66,13 @@ namespace DownloadManager
                 {
                     destination = destination + System.IO.Path.DirectorySeparatorChar + fileName;
                 }
-                tokenObj = m_downloader.DownloadFileAsync(location, destination);
-                m_dicComponentTokens.Add(tokenObj, pair.Key);
+                // As in Retry, the lock keeps a completion that comes at once from reading the map
+                // before the token is in it.
+                lock (this)
+                {
+                    tokenObj = m_downloader.DownloadFileAsync(location, destination);
+                    m_dicComponentTokens.Add(tokenObj, pair.Key);
+                }
             }
         }
 
