@@ -156,7 +156,7 @@ namespace DownloadManager
                         if (m_dicComponentTokens.ContainsKey(token))
                         {
                             IFileAsset asset = m_dicComponentTokens[token];
-                            m_dicErrors.Add(asset, token.Message);
+                            m_dicErrors[asset] = token.Message;
                         }
                         // The finally block still runs, so listeners are notified of failures as
                         // well.

@@ -104,6 +104,12 @@ namespace DownloadManager.Tests
             Assert.Equal(manager.Errors[first], m_lstStatuses.Find(status => status.Message.Contains("first.txt")).Message);
             Assert.Contains(manager.GetLastErrorMessage(), manager.Errors.Values);
 
+            // A second run that fails again replaces the asset's error.
+            File.WriteAllText(WriteSignedFile("first.txt", "signed"), "changed");
+            manager.DownloadFiles();
+            WaitForCompletions(2);
+            Assert.Contains("not able to verify the signature", manager.Errors[first]);
+
             manager.Ignore(second);
             Assert.Equal(new[] { first }, manager.Errors.Keys);
 
@@ -112,7 +118,7 @@ namespace DownloadManager.Tests
             Assert.Equal(3, manager.TotalDownloads);
             Assert.Equal(eStatus.Success, WaitForCompletions(1).Status);
 
-            Assert.Equal(3, manager.CurrentDownloads);
+            Assert.Equal(5, manager.CurrentDownloads);
             Assert.False(manager.CheckError);
             Assert.Equal("", manager.GetLastErrorMessage());
             Assert.Empty(manager.Errors);
