@@ -179,7 +179,8 @@ namespace DownloadManager
                 // With no separator, lastIndex is -1 and the whole source path becomes the file
                 // name.
                 strTarget = token.SourcePath.Substring(lastIndex + 1);
-                if (token.DestinationPath.EndsWith(strTarget))
+                // Only a whole last segment after '\' or '/' counts as the file name.
+                if (System.IO.Path.GetFileName(token.DestinationPath.Replace("\\", "/")) == strTarget)
                 {
                     bDestinationContainsFileName = true;
                 }
@@ -187,7 +188,7 @@ namespace DownloadManager
                 if (bDestinationContainsFileName)
                 {
                     strDestination = token.DestinationPath;
-                    strFile = token.DestinationPath.Replace(strTarget, "");
+                    strFile = token.DestinationPath.Substring(0, token.DestinationPath.Length - strTarget.Length);
                 }
                 else
                 {

@@ -46,9 +46,12 @@ namespace DownloadManager.Tests
             string strSource = WriteFile("a.txt", "named");
             Downloader downloader = new Downloader(NoDelay(new ProtocolPolicy()));
 
-            string strNamed = Path.Combine(m_strFolder, "named", "a.txt");
+            // Only the last segment counts as the file's name, wherever else its text stands.
+            string strNamed = Path.Combine(m_strFolder, "a.txt.d", "a.txt");
             Assert.Equal(Result.Success, downloader.DownloadFile(strSource, strNamed, Protocol.UNC_FILE).Result);
             Assert.Equal("named", File.ReadAllText(strNamed));
+            Assert.Equal(Result.Success, downloader.DownloadFile(strSource, Path.Combine(m_strFolder, "xa.txt"), Protocol.UNC_FILE).Result);
+            Assert.Equal("named", File.ReadAllText(Path.Combine(m_strFolder, "xa.txt", "a.txt")));
 
             Assert.Null(downloader.DownloadFile(m_strFolder + "/x/../a.txt", m_strFolder));
             Assert.Null(downloader.DownloadFile(strSource, m_strFolder + "\\..\\out"));
