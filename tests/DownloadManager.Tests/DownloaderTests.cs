@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using DownloadManager;
 using Xunit;
 
@@ -78,6 +79,21 @@ namespace DownloadManager.Tests
                 Assert.Equal(Result.Failure, token.Result);
                 Assert.Contains("404", token.Message);
             }
+
+            // A secure URL keeps its scheme: the copy opens its TLS handshake at the given port.
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Task<int> firstByte = Task.Run(() =>
+            {
+                using (TcpClient client = listener.AcceptTcpClient())
+                {
+                    listener.Stop();
+                    return client.GetStream().ReadByte();
+                }
+            });
+            downloader.DownloadFile("https://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/f.bin", strOut, Protocol.HTTP);
+            Assert.True(firstByte.Wait(TimeSpan.FromSeconds(20)));
+            Assert.Equal(0x16, firstByte.Result);
         }
 
         [Fact]
