@@ -508,9 +508,11 @@ namespace DownloadManager
             {
                 lock (m_threadCount)
                 {
+                    // The threads are aborted outside the map lock: an abort waits for a finally
+                    // block to end, and a worker's finally block takes that lock.
+                    KillAllDownloadThreads();
                     lock (m_hashDownloads)
                     {
-                        KillAllDownloadThreads();
                         m_hashDownloads.Clear();
                     }
                     m_queueTokens.Clear();
