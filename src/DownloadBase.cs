@@ -84,9 +84,9 @@ namespace DownloadManager
 
         #region [Private Helpers]
 
-        private string MakeDownloadLengthKey(string strTo, string strFrom)
+        private string MakeDownloadLengthKey(string strFrom, string strTo)
         {
-            return strTo + "_" + strFrom;
+            return strFrom + "_" + strTo;
         }
 
         private bool CheckSecurity(Token token, WebClient downloadClient, string strSourceFile, string strDestFile)
