@@ -169,7 +169,7 @@ namespace DownloadManager
             string strDestination = "";
             bool bDestinationContainsFileName = false;
             string strTarget = "";
-            string strFile = "";
+            string strFolder = "";
 
             try
             {
@@ -188,16 +188,16 @@ namespace DownloadManager
                 if (bDestinationContainsFileName)
                 {
                     strDestination = token.DestinationPath;
-                    strFile = token.DestinationPath.Substring(0, token.DestinationPath.Length - strTarget.Length);
+                    strFolder = token.DestinationPath.Substring(0, token.DestinationPath.Length - strTarget.Length);
                 }
                 else
                 {
                     
                     strDestination = string.Format(@"{0}\{1}", token.DestinationPath, strTarget);
-                    strFile = token.DestinationPath;
+                    strFolder = token.DestinationPath;
                 }
 
-                System.IO.DirectoryInfo dir = new System.IO.DirectoryInfo(strFile);
+                System.IO.DirectoryInfo dir = new System.IO.DirectoryInfo(strFolder);
 
                 if (!dir.Exists) 
                 {
