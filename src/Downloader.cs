@@ -213,11 +213,10 @@ namespace DownloadManager
                 Utilities.Logger.WriteLine(ex.Message);
             }
 
-            DownloadBase downloadBaseObj = null;
             // The token keeps the full file path. A later attempt with the same token finds the
             // name already at the end and does not append it again.
             token.DestinationPath = strDestination;
-            downloadBaseObj = DownloadFactory.Create(protocol,m_iSecurity);
+            DownloadBase downloadBaseObj = DownloadFactory.Create(protocol,m_iSecurity);
            
             // An unknown protocol counts as Failure, so the callers move on to the next protocol.
             if (downloadBaseObj == null)
@@ -352,8 +351,7 @@ namespace DownloadManager
         /// </summary>
         private void DownloadFileAsyncHelper(Token infoToken)
         {
-            ProtocolPolicy policy = null;
-            policy = infoToken.ProtocolPolicy;
+            ProtocolPolicy policy = infoToken.ProtocolPolicy;
             try
             {
                 if (m_bCancel)
@@ -438,20 +436,16 @@ namespace DownloadManager
         #region Public Functions
         public Token DownloadFile(string strSourceFile, string strDestinationFile)
         {
-            Token retToken = null;
-            retToken = DownloadFileHelper(strSourceFile, strDestinationFile, m_objProtocolPolicy);
-            return retToken;
+            return DownloadFileHelper(strSourceFile, strDestinationFile, m_objProtocolPolicy);
         }
         /// <summary>
         /// Builds a single-protocol policy with DEFAULT_RETRY_COUNT rounds.
         /// </summary>
         public Token DownloadFile(string strSourceFile, string strDestinationFile, Protocol protocol)
         {
-            Token retToken = null;
             ProtocolPolicy policy = new ProtocolPolicy(protocol,Defaults.DEFAULT_RETRY_COUNT);
 
-            retToken = DownloadFileHelper(strSourceFile, strDestinationFile,policy);
-            return retToken;
+            return DownloadFileHelper(strSourceFile, strDestinationFile,policy);
         }
 
         public Token DownloadFileAsync(string strSourceFile, string strDestinationFile)
@@ -479,8 +473,6 @@ namespace DownloadManager
 			{
 				return null;
 			}
-            Token retToken = null;
-
             ProtocolPolicy policy = null;
             if (protocolPolicy != null)
             {
@@ -491,7 +483,7 @@ namespace DownloadManager
                 policy = new ProtocolPolicy();
             }
 
-            retToken = new Token("File Queued", Result.Queued, strSourceFile, strDestinationFile, policy, userToken);
+            Token retToken = new Token("File Queued", Result.Queued, strSourceFile, strDestinationFile, policy, userToken);
             retToken.TokenId = Token.GetUniqueId();
             EnqueueToken(retToken);
             return retToken;
