@@ -136,8 +136,7 @@ namespace DownloadManager
         private bool DownloadFile(string strSourceFile, string strDestFile, bool bWebFile,ref WebClient downloadClient, ref string strError)
         {
             strError = "";
-            IWebProxy proxy = null;
-            proxy = Proxy.WebProxy;
+            IWebProxy proxy = Proxy.WebProxy;
             Stream readStream = null;
             Stream writeStream = null;
 
