@@ -53,10 +53,8 @@ namespace DownloadManager
             m_downloader = new Downloader(m_protocolPolicy,new TorritixSecurityManager.Secure());
             m_downloader.FileDownloadCompleted += new DownloadFileCompletedDelegate(m_downloader_FileDownloadCompleted);
             m_downloader.DownloadStateChangedEvent += new DownloadStateChangedDelegate(m_downloader_DownloadStateChangedEvent);
-            Token tokenObj;
             foreach (KeyValuePair<IFileAsset, string> pair in m_hashListOfDownloadFiles)
             {
-                tokenObj = null;
                 string location = pair.Key.FullPath;
                 string fileName = System.IO.Path.GetFileName(location);
                 string destination = pair.Value;
@@ -70,7 +68,7 @@ namespace DownloadManager
                 // before the token is in it.
                 lock (this)
                 {
-                    tokenObj = m_downloader.DownloadFileAsync(location, destination);
+                    Token tokenObj = m_downloader.DownloadFileAsync(location, destination);
                     m_dicComponentTokens.Add(tokenObj, pair.Key);
                 }
             }
@@ -177,9 +175,8 @@ namespace DownloadManager
                     {
                         // Each subscriber is called on its own, so one that throws does not stop
                         // the rest. FileDownloadCompleted above has no such guard.
-                        foreach (Delegate delegateObj in DownloadCompleted.GetInvocationList())
+                        foreach (DownloadCompletedDelegate invokeObj in DownloadCompleted.GetInvocationList())
                         {
-                            DownloadCompletedDelegate invokeObj = (DownloadCompletedDelegate)delegateObj;
                             try
                             {
                                 invokeObj(statusObj);
